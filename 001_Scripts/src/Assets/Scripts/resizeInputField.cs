@@ -1,0 +1,30 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+[Serializable]
+public partial class resizeInputField : MonoBehaviour
+{
+
+    public resizeInputField()
+    {
+    }
+
+    public virtual new void Start()
+    {
+    }
+
+    public virtual new void ResizeInput()
+    {
+        var text = inputField.text;
+        var rectSize = inputField.textComponent.rectTransform.rect.size;
+        var generationSettings = inputField.textComponent.GetGenerationSettings(rectSize);
+        generationSettings.generateOutOfBounds = false;
+        layoutElement.preferredHeight = new TextGenerator().GetPreferredHeight(text, generationSettings);
+    }
+
+    public virtual new void Main()
+    {
+    }
+
+}
