@@ -5,6 +5,8 @@ using UnityEngine.UI;
 [Serializable]
 public partial class resizeInputField : MonoBehaviour
 {
+    public InputField inputField;
+    public LayoutElement layoutElement;
 
     public resizeInputField()
     {

@@ -226,6 +226,8 @@ public class htPanelRecipeDetails : pelvirenPanel
         {
             _time[0].gameObject.SetActive(true);
             _mins[0].gameObject.SetActive(true);
+            _time[1].gameObject.SetActive(true);
+            _mins[1].gameObject.SetActive(true);
             float temp = ptm / 60f;
             int hours = (int)Mathf.Floor(temp);
             int mins = ptm % 60;
@@ -263,6 +265,8 @@ public class htPanelRecipeDetails : pelvirenPanel
         {            
             _time[2].gameObject.SetActive(true);
             _mins[2].gameObject.SetActive(true);
+            _time[3].gameObject.SetActive(true);
+            _mins[3].gameObject.SetActive(true);
             float temp = ctm / 60f;
             int hours = (int)Mathf.Floor(temp);
             int mins = ctm % 60;
@@ -300,6 +304,8 @@ public class htPanelRecipeDetails : pelvirenPanel
         {
             _time[4].gameObject.SetActive(true);
             _mins[4].gameObject.SetActive(true);
+            _time[5].gameObject.SetActive(true);
+            _mins[5].gameObject.SetActive(true);
             float temp = ttm / 60f;
             int hours = (int)Mathf.Floor(temp);
             int mins = ttm % 60;

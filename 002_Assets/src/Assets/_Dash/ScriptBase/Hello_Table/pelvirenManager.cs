@@ -94,7 +94,7 @@ public class pelvirenManager : MonoBehaviour
 		}
 		_sendlistBTN.SetActive (true);
 		htDatabseManager.instance.loadRecipePage = false;
-		StartCoroutine (htDatabseManager.instance.getRecipeDetails (dataText));
+		StartCoroutine (htDatabseManager.instance.getRecipeDetails (dataText, false));
 		if(_recordCanvas.active)
 		{
 			_recordCanvas.Hide ();

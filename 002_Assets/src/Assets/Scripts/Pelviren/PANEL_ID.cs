@@ -1,0 +1,4 @@
+public class PANEL_ID
+{
+    public const int recipes = 4;
+}
