@@ -154,8 +154,10 @@ public class Player
 		search._enteritemINPUT = field("item", search.transform);
 		search._enteritemINPUT.onValueChanged.AddListener(text => search.updteList());
 		chosen = node("chosen", search.transform).transform;
+		label("title", chosen, "Your items:");
 		search._searchCellItemPrefab = searchCell("chosenRow", chosen);
 		suggestions = node("suggestions", search.transform).transform;
+		label("title", suggestions, "Suggestions:");
 		search._itemCellPrefab = searchCell("suggestionRow", suggestions);
 		search._searchBTN = add<Button>("search button", search.transform);
 		search._searchTXT = label("label", search._searchBTN.transform);
