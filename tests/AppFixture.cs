@@ -25,6 +25,14 @@ public class AppFixture : IDisposable
 		return new Player(url ?? server.url, folder ?? newFolder());
 	}
 
+	// Opens the recipe-th recipe of the category-th recipe category.
+	public static string open(Player app, int category, int recipe)
+	{
+		app.Run("search");
+		app.Run("open " + category);
+		return app.Run("open " + recipe);
+	}
+
 	// A url whose port nothing listens on: the app is offline.
 	public static string closedUrl()
 	{

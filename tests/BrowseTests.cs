@@ -10,13 +10,6 @@ public class BrowseTests
 		this.fixture = fixture;
 	}
 
-	static string open(Player app, int category, int recipe)
-	{
-		app.Run("search");
-		app.Run("open " + category);
-		return app.Run("open " + recipe);
-	}
-
 	[Fact]
 	public void searchShowsTheRecipeCategoriesOrAlertsWhenTheServerIsDown()
 	{
@@ -45,20 +38,20 @@ public class BrowseTests
 	public void aRecipeShowsItsDetailsAndAmounts()
 	{
 		Player app = fixture.start();
-		string screen = open(app, 1, 1);
+		string screen = AppFixture.open(app, 1, 1);
 		Assert.StartsWith("== recipe details ==\nChicken  & LEEK PIE \n[image]\nprep 25 mins\ncook 45 mins\ntotal 1 hr 10 mins\nserves 4\n"
 			+ "2 chicken breasts\n2 leeks, sliced\n1/2 cup butter\n1 & 1/2 cups plain flour\n1 cup milk\nsalt, to taste\n"
 			+ "Brown the chicken in the butter, then soften the leeks.\n\nStir in the flour", screen);
-		Assert.Contains("3/4 cup bbq sauce", open(app, 3, 2));
+		Assert.Contains("3/4 cup bbq sauce", AppFixture.open(app, 3, 2));
 	}
 
 	[Fact]
 	public void hoursShowTheirMinutesOnlyWhenThereAreSome()
 	{
 		Player app = fixture.start();
-		Assert.Contains("prep 30 mins\ncook 30 mins\ntotal 1 hr\n", open(app, 1, 2));
-		Assert.Contains("prep 30 mins\ncook 1 hr\ntotal 1 hr 30 mins\n", open(app, 2, 1));
-		Assert.Contains("prep 15 mins\ncook 2 hrs\ntotal 2 hrs 15 mins\n", open(app, 3, 2));
+		Assert.Contains("prep 30 mins\ncook 30 mins\ntotal 1 hr\n", AppFixture.open(app, 1, 2));
+		Assert.Contains("prep 30 mins\ncook 1 hr\ntotal 1 hr 30 mins\n", AppFixture.open(app, 2, 1));
+		Assert.Contains("prep 15 mins\ncook 2 hrs\ntotal 2 hrs 15 mins\n", AppFixture.open(app, 3, 2));
 	}
 
 	[Fact]

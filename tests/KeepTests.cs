@@ -14,13 +14,6 @@ public class KeepTests
 		this.fixture = fixture;
 	}
 
-	static string open(Player app, int category, int recipe)
-	{
-		app.Run("search");
-		app.Run("open " + category);
-		return app.Run("open " + recipe);
-	}
-
 	// Chicken & Leek Pie and Pancakes on the shopping list, through their QR codes.
 	Player withTwoRecipesListed(string folder = null)
 	{
@@ -35,7 +28,7 @@ public class KeepTests
 	{
 		string folder = fixture.newFolder();
 		Player app = fixture.start(folder);
-		open(app, 1, 1);
+		AppFixture.open(app, 1, 1);
 		app.Run("note Use up the leftover chicken");
 		float height = app.details._note.GetComponent<LayoutElement>().preferredHeight;
 		app.Run("note Use up the leftover chicken from Sunday, and add a handful of peas and some fresh thyme at the end");
@@ -43,20 +36,20 @@ public class KeepTests
 		app.quit();
 
 		app = fixture.start(folder);
-		Assert.Contains("[Use up the leftover chicken from Sunday,", open(app, 1, 1));
+		Assert.Contains("[Use up the leftover chicken from Sunday,", AppFixture.open(app, 1, 1));
 		app.Run("note");
 		Assert.False(PlayerPrefs.HasKey("Chicken & Leek Pie"));
-		Assert.Contains("\n[]\n", open(app, 1, 1));
+		Assert.Contains("\n[]\n", AppFixture.open(app, 1, 1));
 	}
 
 	[Fact]
 	public void favouritesAreAddedOnceSortedDeletedAndOpened()
 	{
 		Player app = fixture.start();
-		open(app, 1, 2);
+		AppFixture.open(app, 1, 2);
 		Assert.Contains("alert Added: Added in Favourties list", app.Run("fav"));
 		Assert.Contains("alert Exists: Already in your Favourties List", app.Run("fav"));
-		open(app, 1, 1);
+		AppFixture.open(app, 1, 1);
 		app.Run("fav");
 		Assert.StartsWith("== favourites ==\n1. Chicken & Leek Pie [image]\n2. Shepherds Pie [image]\n", app.Run("favs"));
 		Assert.StartsWith("== favourites ==\n1. Shepherds Pie [image]\nheader", app.Run("delete 1"));
@@ -68,7 +61,7 @@ public class KeepTests
 	public void addingToTheListSavesEveryIngredientUnderItsCategoryAndJoinsToCook()
 	{
 		Player app = fixture.start();
-		open(app, 3, 2);
+		AppFixture.open(app, 3, 2);
 		Assert.StartsWith("== shopping list ==\nMeat & Fish\n1. [ ] 1 kg pork ribs\nPantry\n2. [ ] 1 cups bbq sauce\nHerbs & Spices\n3. [ ] salt\n", app.Run("addlist"));
 		var rows = app.local.dynamicDB.Select<Shopping>("Select * from ht_shopping ORDER BY id");
 		Assert.Equal(new[] { "pork ribs:Meat & Fish:1", "bbq sauce:Pantry:0.75", "salt:Herbs & Spices:0" }, rows.Select(r => r.name + ":" + r.category + ":" + r.value));
