@@ -54,13 +54,11 @@ namespace Firebase.Messaging
 	{
 		public static List<string> topics = new List<string>();
 		static EventHandler<MessageReceivedEventArgs> messageHandlers;
-		static EventHandler<TokenReceivedEventArgs> tokenHandlers;
 
 		internal static void reset()
 		{
 			topics.Clear();
 			messageHandlers = null;
-			tokenHandlers = null;
 		}
 
 		public static event EventHandler<MessageReceivedEventArgs> MessageReceived
@@ -73,10 +71,9 @@ namespace Firebase.Messaging
 		{
 			add
 			{
-				tokenHandlers += value;
 				value(null, new TokenReceivedEventArgs { Token = Guid.NewGuid().ToString() });
 			}
-			remove { tokenHandlers -= value; }
+			remove { }
 		}
 
 		public static void Subscribe(string topic)
