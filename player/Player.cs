@@ -252,6 +252,10 @@ public class Player
 		string verb = line.Split(' ')[0];
 		string rest = line.Substring(verb.Length).Trim();
 		int n = int.TryParse(rest, out int number) ? number - 1 : -1;
+		if (!onScreen(verb, out string where))
+		{
+			throw new InvalidOperationException(verb + " needs " + where + " on screen");
+		}
 		switch (verb)
 		{
 		case "home":
@@ -382,11 +386,10 @@ public class Player
 			Engine.RunUntilIdle();
 			recorder.onSpeechResult(rest);
 			break;
+		case "close":
+			search.Close();
+			break;
 		case "video":
-			if (!details._youtubebtn.activeSelf)
-			{
-				throw new InvalidOperationException("the recipe has no video button");
-			}
 			details.playYouTube();
 			break;
 		case "share":
@@ -394,6 +397,44 @@ public class Player
 			break;
 		default:
 			throw new ArgumentException("unknown command " + verb);
+		}
+	}
+
+	// Whether the control that a command taps is on screen, as the app shows it; where it would be.
+	bool onScreen(string verb, out string where)
+	{
+		switch (verb)
+		{
+		case "back":
+			where = "a panel above home";
+			return manager._activePanels.Count > 1;
+		case "note":
+		case "fav":
+		case "addlist":
+			where = "the recipe details";
+			return top == details;
+		case "video":
+			where = "the recipe details with a video button";
+			return top == details && details._youtubebtn.activeSelf;
+		case "item":
+		case "cross":
+		case "deletecrossed":
+		case "deleteall":
+		case "sharelist":
+			where = "the shopping list";
+			return top == shopping;
+		case "type":
+		case "pick":
+		case "add":
+		case "remove":
+		case "clear":
+		case "go":
+		case "close":
+			where = "the search panel";
+			return search.gameObject.activeSelf;
+		default:
+			where = null;
+			return true;
 		}
 	}
 
