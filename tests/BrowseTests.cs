@@ -43,6 +43,7 @@ public class BrowseTests
 			+ "2 chicken breasts\n2 leeks, sliced\n1/2 cup butter\n1 & 1/2 cups plain flour\n1 cup milk\nsalt, to taste\n"
 			+ "Brown the chicken in the butter, then soften the leeks.\n\nStir in the flour", screen);
 		Assert.Contains("3/4 cup bbq sauce", AppFixture.open(app, 3, 2));
+		Assert.Contains("1 & 1/5 kg potatoes", AppFixture.open(app, 1, 2));
 	}
 
 	[Fact]
@@ -102,6 +103,10 @@ public class BrowseTests
 	{
 		Player app = fixture.start();
 		app.Run("find");
+		int cells = app.search._itemCellPrefab.transform.parent.childCount;
+		app.Run("close");
+		app.Run("find");
+		Assert.Equal(cells, app.search._itemCellPrefab.transform.parent.childCount);
 		app.Run("type sugar");
 		app.Run("add");
 		Assert.StartsWith("== recipes ==\nsugar\n1. Lemon Tart [image]\nheader: search", app.Run("go"));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -40,6 +41,9 @@ public class KeepTests
 		app.Run("note");
 		Assert.False(PlayerPrefs.HasKey("Chicken & Leek Pie"));
 		Assert.Contains("\n[]\n", AppFixture.open(app, 1, 1));
+		AppFixture.open(app, 1, 2);
+		app.Run("note Freezes well");
+		Assert.Equal(0f, app.details._scrollrect.verticalNormalizedPosition);
 	}
 
 	[Fact]
@@ -62,7 +66,12 @@ public class KeepTests
 	{
 		Player app = fixture.start();
 		AppFixture.open(app, 3, 2);
-		Assert.StartsWith("== shopping list ==\nMeat & Fish\n1. [ ] 1 kg pork ribs\nPantry\n2. [ ] 1 cups bbq sauce\nHerbs & Spices\n3. [ ] salt\n", app.Run("addlist"));
+		var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture = comma;
+		string screen = app.Run("addlist");
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Assert.StartsWith("== shopping list ==\nMeat & Fish\n1. [ ] 1 kg pork ribs\nPantry\n2. [ ] 1 cups bbq sauce\nHerbs & Spices\n3. [ ] salt\n", screen);
 		var rows = app.local.dynamicDB.Select<Shopping>("Select * from ht_shopping ORDER BY id");
 		Assert.Equal(new[] { "pork ribs:Meat & Fish:1", "bbq sauce:Pantry:0.75", "salt:Herbs & Spices:0" }, rows.Select(r => r.name + ":" + r.category + ":" + r.value));
 		Assert.All(rows, r => Assert.Equal(2, r.recipeid));

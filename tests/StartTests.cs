@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 using Fav = htLocalDatabase.ht_favs;
 
@@ -69,7 +70,7 @@ public class StartTests
 		db.Insert(new Fav { id = 1, name = "Pancakes", image = "p.jpg" });
 		db.InsertAll(new List<Fav> { new Fav { id = 2, name = "Tart's", image = "t.jpg" }, new Fav { id = 3, name = "Pie", image = "" } });
 		db.UpdateRecord(new Fav { id = 1, name = "Crepes", image = "c.jpg" });
-		db.Put(new Fav { id = 3, name = "Shepherds Pie", image = "" });
+		db.Put(new Fav { id = 3, name = "Shepherds Pie" });
 		db.Put(new Fav { id = 4, name = "Ribs", image = "" });
 		Assert.Equal(4, db.Count<Fav>());
 		Assert.Equal(10, db.SumField<Fav>("id"));
@@ -81,5 +82,15 @@ public class StartTests
 		Assert.Equal(1, db.Count<Fav>("WHERE id > 3"));
 		db.DeleteAll<Fav>();
 		Assert.Equal(0, db.Count<Fav>());
+		Assert.Equal(7, db.Select<Amount>("Select 7 AS amount").Single().amount);
+		Application.platform = RuntimePlatform.IPhonePlayer;
+		string iosPath = db.GetDataBasePath();
+		Application.platform = RuntimePlatform.Android;
+		Assert.Equal(Path.Combine(Application.streamingAssetsPath, "pelviren.db"), iosPath);
+	}
+
+	class Amount
+	{
+		public short amount { get; set; }
 	}
 }

@@ -31,6 +31,9 @@ public class htDatabseManager : MonoBehaviour
 		if (htdata.text != string.Empty) {
 			itemsRows allrows = JsonUtility.FromJson<itemsRows> (htdata.text);
 			if (allrows.items.Length > 0) {
+				for (int i = 0; i < pelvirenManager.instance._enterSearchItemPanel._itemCells.Count; i++) {
+					Destroy (pelvirenManager.instance._enterSearchItemPanel._itemCells [i].gameObject);
+				}
 				pelvirenManager.instance._enterSearchItemPanel._itemCells.Clear ();
 
 				for (int i = 0; i < allrows.items.Length; i++) {

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using System.Runtime.InteropServices;
 
@@ -198,7 +199,7 @@ public class EasySQLiteManager : MonoBehaviour
 				valueBuilder.Append (",");
 				break;
 			default:
-				valueBuilder.Append (fieldInfo [i].GetValue (model));
+				valueBuilder.Append (Convert.ToString (fieldInfo [i].GetValue (model), CultureInfo.InvariantCulture));
 				valueBuilder.Append (",");
 				break;
 			}
@@ -226,7 +227,7 @@ public class EasySQLiteManager : MonoBehaviour
 			Attribute attribute = System.Attribute.GetCustomAttribute (model.GetType ().GetProperty (fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1)), typeof(PrimaryKey));
 			switch (typeCode) {
 			case TypeCode.String:
-				string str = fieldInfo [i].GetValue (model).ToString ().Replace ("'", "''");
+				string str = Convert.ToString (fieldInfo [i].GetValue (model)).Replace ("'", "''");
 				valueBuilder.Append (fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = '" + str + "',");
 				if (attribute != null) {
 					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = '" + str + "'";
@@ -241,10 +242,10 @@ public class EasySQLiteManager : MonoBehaviour
 
 				break;
 			default:
-				valueBuilder.Append (fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + fieldInfo [i].GetValue (model) + ",");
+				valueBuilder.Append (fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + Convert.ToString (fieldInfo [i].GetValue (model), CultureInfo.InvariantCulture) + ",");
 				if (attribute != null) {
 
-					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + fieldInfo [i].GetValue (model);
+					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + Convert.ToString (fieldInfo [i].GetValue (model), CultureInfo.InvariantCulture);
 				}
 				break;
 			}
@@ -271,7 +272,7 @@ public class EasySQLiteManager : MonoBehaviour
 				if (Type.GetTypeCode (fieldInfo [i].FieldType) == TypeCode.String) {
 					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = '" + Convert.ToString (fieldInfo [i].GetValue (model)).Replace ("'", "''") + "'";
 				} else {
-					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + fieldInfo [i].GetValue (model);
+					where = " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + Convert.ToString (fieldInfo [i].GetValue (model), CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -494,7 +495,7 @@ public class EasySQLiteManager : MonoBehaviour
 			
 					break;
 				default:
-					valueBuilder.Append (info.GetValue (model));
+					valueBuilder.Append (Convert.ToString (info.GetValue (model), CultureInfo.InvariantCulture));
 					valueBuilder.Append (",");
 				
 					break;
@@ -582,7 +583,7 @@ public class EasySQLiteManager : MonoBehaviour
 					query += " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = '" + Convert.ToString (fieldInfo [i].GetValue (model)).Replace ("'", "''") + "';";
 					break;
 				default:
-					query += " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + fieldInfo [i].GetValue (model) + ";";
+					query += " where " + fieldInfo [i].Name.Substring (1, fieldInfo [i].Name.IndexOf (">") - 1) + " = " + Convert.ToString (fieldInfo [i].GetValue (model), CultureInfo.InvariantCulture) + ";";
 					break;
 				}
 			}
@@ -695,7 +696,7 @@ public class EasySQLiteManager : MonoBehaviour
 				case TypeCode.Int32: 
 					
 					int m = sqlite3_column_int (stm, i);
-					dic [columnNames [i]].SetValue (item, m);
+					dic [columnNames [i]].SetValue (item, Convert.ChangeType (m, typeCode));
 
 					
 					break;
@@ -754,6 +755,16 @@ public class EasySQLiteManager : MonoBehaviour
 
 	public string GetDataBasePath ()
 	{
+		if (Application.platform != RuntimePlatform.Android) {
+			switch (Application.isEditor ? editorPathSetting : iosPathSetting) {
+			case EnumiOSPathSetting.StreamingAssets:
+				return Path.Combine (Application.streamingAssetsPath, dataBaseFileName);
+			case EnumiOSPathSetting.PersistentDataPath:
+				return Path.Combine (Application.persistentDataPath, dataBaseFileName);
+			default:
+				return Path.Combine (Application.temporaryCachePath, dataBaseFileName);
+			}
+		}
 
 		switch (androidPathSetting) {
 		case EnumAndroidPathSetting.PersistentExternalIfpossible:

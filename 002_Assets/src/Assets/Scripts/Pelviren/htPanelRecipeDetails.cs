@@ -119,7 +119,8 @@ public class htPanelRecipeDetails : pelvirenPanel
                     wholeNumber = wholeNumber - 1;
                 }
                 float temp2 = values[j] - wholeNumber;
-                float temp3 = temp2 * 100;
+                // hundredths, rid of the float's error (0.3 is 30, 0.125 stays 12.5)
+                float temp3 = Mathf.Round(temp2 * 10000) / 100;
                 float temp4 = 100;
 
                 float div = temp3;
@@ -342,6 +343,8 @@ public class htPanelRecipeDetails : pelvirenPanel
         _imagePath = im;
         _imagename = Path.GetFileName(_imagePath);
         _imagetype = _imagename.Split('.')[1];
+        // setting up ends here, unless the image is still to load
+        settingup = loadPage && htDatabseManager.instance.loadRecipePage && _imagetype == "jpg";
 
         if (loadPage)
         {
