@@ -54,7 +54,7 @@ public class htPanelCategories : pelvirenPanel
 				}
 				if (!found) {
 					searchnumberadded++;
-					recipeCell cs = (recipeCell)Instantiate (_categoryCell);
+					recipeCell cs = Instantiate (_categoryCell);
 					cs.transform.SetParent (_cellParent, false);
 					cs.gameObject.SetActive (true);
 					cs.setupcell (id, category, image, order, serverpath);
@@ -66,7 +66,7 @@ public class htPanelCategories : pelvirenPanel
 
 	public void setupCell (int id, string category)
 {
-		recipeCell cs = (recipeCell)Instantiate (_categoryCell);
+		recipeCell cs = Instantiate (_categoryCell);
 		cs.transform.SetParent (_categoryCell.transform.parent, false);
 		cs.gameObject.SetActive (true);
 		cs.setupcell (id, category);

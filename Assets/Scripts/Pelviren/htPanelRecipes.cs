@@ -18,7 +18,7 @@ public class htPanelRecipes : htPanelCategories
 
     public void addSearchHeading(string t)
     {
-        Text rc = (Text) Instantiate(searchHeadingTXT);
+        Text rc = Instantiate(searchHeadingTXT);
         rc.text = t;
         rc.transform.SetParent(searchHeadingTXT.transform.parent, false);
         rc.gameObject.SetActive(true);

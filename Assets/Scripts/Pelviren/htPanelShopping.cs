@@ -206,7 +206,7 @@ public class htPanelShopping : pelvirenPanel
 
     public void setupCategory(string _cat)
     {
-        _currentCategory = (categoryItem)Instantiate(_categoryPrefab);
+        _currentCategory = Instantiate(_categoryPrefab);
         _currentCategory._category.text = _cat;
         for (int i = 0; i < pelvirenManager.instance._categories.Count; i++)
         {
@@ -254,7 +254,7 @@ public class htPanelShopping : pelvirenPanel
 
         if (category_has_ingred)
         {
-            ingredient sli = (ingredient)Instantiate(_ingredientPrefab);
+            ingredient sli = Instantiate(_ingredientPrefab);
             sli.transform.SetParent(_currentCategory.transform.parent, false);
             sli.id.Add(id);
             sli.item = item;

@@ -64,7 +64,7 @@ public class entersearchitem : MonoBehaviour
 
 	public void AddItems(string n)
 	{
-		searchCellItem sci = Instantiate(_itemCellPrefab) as searchCellItem;
+		searchCellItem sci = Instantiate(_itemCellPrefab);
 		sci.transform.SetParent(_itemCellPrefab.transform.parent, false);
 		sci._itemTXT.text = n;
 		sci._itemSTR = n.ToLower().Trim();
@@ -222,7 +222,7 @@ public class entersearchitem : MonoBehaviour
 		}
 		else
 		{
-			searchCellItem sci = Instantiate(_searchCellItemPrefab) as searchCellItem;
+			searchCellItem sci = Instantiate(_searchCellItemPrefab);
 			sci.transform.SetParent(_searchCellItemPrefab.transform.parent, false);
 			sci._itemTXT.text = n.text;
 			sci.gameObject.SetActive(true);

@@ -62,7 +62,7 @@ public class pelvirenManager : MonoBehaviour
 		}
 		_qrloaded = true;		
 		if(_scannerObject == null){
-			_scannerObject = Instantiate (_scannerPrefab) as Transform;
+			_scannerObject = Instantiate (_scannerPrefab);
 			_scannerObject.SetParent (_scannerRoot, false);
 			_scannerObject.SetAsLastSibling ();
 		} else {
@@ -170,9 +170,9 @@ public class pelvirenManager : MonoBehaviour
 			removeQRScanner (string.Empty);
 		}
 		if (_activePanels [_activePanels.Count - 1]._whichpanel != wp) {
-			_activePanels.Add (_htPanels [(int)wp]);
+			_activePanels.Add (_htPanels [wp]);
 		}
-		_htPanels[(int)wp]._rect.SetAsLastSibling ();
+		_htPanels[wp]._rect.SetAsLastSibling ();
 		_activePanels [_activePanels.Count - 2].setPosition (false);
 		_activePanels [_activePanels.Count - 1].setPosition (true);
 		gc ();
@@ -183,7 +183,7 @@ public class pelvirenManager : MonoBehaviour
 		if (_qrloaded) {
 			removeQRScanner (string.Empty);
 		}
-		_htPanels [(int)wp]._rect.SetAsLastSibling ();
+		_htPanels [wp]._rect.SetAsLastSibling ();
 		_activePanels.RemoveAt (pp);
 		_activePanels.Add (_htPanels [wp]);
 		_activePanels [_activePanels.Count - 2].setPosition (false);
