@@ -134,7 +134,7 @@ public class Player
 		ing._ingredient = label("name", ing.transform);
 		shopping._ingredientPrefab = ing;
 
-		htPanelRecipes recipes = list<htPanelRecipes>("recipes", 4, c);
+		htPanelRecipes recipes = list<htPanelRecipes>("recipes", PANEL_ID.recipes, c);
 		recipes.searchHeadingTXT = label("heading", recipes._cellParent);
 		details = panel<htPanelRecipeDetails>("recipe details", 6, c);
 		buildDetails(details.transform);

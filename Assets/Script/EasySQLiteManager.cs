@@ -146,7 +146,7 @@ public class EasySQLiteManager : MonoBehaviour
 			return false;
 		
 		IntPtr stmHandle = Prepare (query);
-		if (sqlite3_step (stmHandle) != 101) {
+		if (sqlite3_step (stmHandle) != SQLITE_DONE) {
 			Debug.LogError ("Could not execute SQL statement._" + Marshal.PtrToStringAnsi (sqlite3_errmsg (connection)) + ":" + query);
 			Finalize (stmHandle);
 			Close ();
@@ -609,7 +609,7 @@ public class EasySQLiteManager : MonoBehaviour
 			return false;
 		
 		IntPtr stmHandle = Prepare (query);
-		if (sqlite3_step (stmHandle) != 101) {
+		if (sqlite3_step (stmHandle) != SQLITE_DONE) {
 			Debug.Log ("queryerror:" + query);
 			Debug.LogError ("Could not execute SQL statement._" + Marshal.PtrToStringAnsi (sqlite3_errmsg (connection)));
 			Finalize (stmHandle);
@@ -744,7 +744,7 @@ public class EasySQLiteManager : MonoBehaviour
 
 	void Finalize (IntPtr stmHandle)
 	{
-		if (sqlite3_finalize (stmHandle) != 0) {
+		if (sqlite3_finalize (stmHandle) != SQLITE_OK) {
 			Debug.LogError ("Could not finalize SQL statement.");
 		}
 	}

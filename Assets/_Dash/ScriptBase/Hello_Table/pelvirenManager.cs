@@ -319,14 +319,14 @@ public class pelvirenManager : MonoBehaviour
 		if (_qrloaded) {
 			removeQRScanner (string.Empty);
 		}
-		int oldPos = panelLoaded (4);
+		int oldPos = panelLoaded (PANEL_ID.recipes);
 		if (oldPos == 0) 
 		{
-			addPanel (4);
+			addPanel (PANEL_ID.recipes);
 		} 
 		else 
 		{
-			reOrderPanels (4, (oldPos));
+			reOrderPanels (PANEL_ID.recipes, (oldPos));
 		}
 	}
 

@@ -29,7 +29,7 @@ public class pelvirenPanel : MonoBehaviour
 				pelvirenManager.instance._searchBTN.SetActive (false);
 				pelvirenManager.instance._shareBTN.SetActive (false);
 			}
-			else if(_whichpanel == 1 || _whichpanel == 4)
+			else if(_whichpanel == 1 || _whichpanel == PANEL_ID.recipes)
 			{
 				pelvirenManager.instance._sendlistBTN.SetActive (false);
 				pelvirenManager.instance._searchBTN.SetActive (true);
