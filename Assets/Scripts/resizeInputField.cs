@@ -12,11 +12,11 @@ public partial class resizeInputField : MonoBehaviour
     {
     }
 
-    public virtual new void Start()
+    public virtual void Start()
     {
     }
 
-    public virtual new void ResizeInput()
+    public virtual void ResizeInput()
     {
         var text = inputField.text;
         var rectSize = inputField.textComponent.rectTransform.rect.size;
@@ -25,7 +25,7 @@ public partial class resizeInputField : MonoBehaviour
         layoutElement.preferredHeight = new TextGenerator().GetPreferredHeight(text, generationSettings);
     }
 
-    public virtual new void Main()
+    public virtual void Main()
     {
     }
 
