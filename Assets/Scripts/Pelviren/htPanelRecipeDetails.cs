@@ -118,12 +118,12 @@ public class htPanelRecipeDetails : pelvirenPanel
                 {
                     wholeNumber = wholeNumber - 1;
                 }
-                float temp2 = values[j] - wholeNumber;
+                float fraction = values[j] - wholeNumber;
                 // hundredths, rid of the float's error (0.3 is 30, 0.125 stays 12.5)
-                float temp3 = Mathf.Round(temp2 * 10000) / 100;
-                float temp4 = 100;
+                float numerator = Mathf.Round(fraction * 10000) / 100;
+                float denominator = 100;
 
-                float div = temp3;
+                float div = numerator;
                 bool found = false;
                 while (!found)
                 {
@@ -132,12 +132,10 @@ public class htPanelRecipeDetails : pelvirenPanel
                         found = true;
                         break;
                     }
-                    float temp5 = temp3 % div;
-                    float temp6 = temp4 % div;
-                    if (temp5 == 0 && temp6 == 0)
+                    if (numerator % div == 0 && denominator % div == 0)
                     {
-                        temp3 = temp3 / div;
-                        temp4 = temp4 / div;
+                        numerator = numerator / div;
+                        denominator = denominator / div;
                         found = true;
                     }
                     else
@@ -147,11 +145,11 @@ public class htPanelRecipeDetails : pelvirenPanel
                 }
                 if (wholeNumber > 0)
                 {
-                    valuesDisplay.Add(wholeNumber.ToString() + " & " + temp3.ToString() + "/" + temp4.ToString());
+                    valuesDisplay.Add(wholeNumber.ToString() + " & " + numerator.ToString() + "/" + denominator.ToString());
                 }
                 else   
                 {
-                    valuesDisplay.Add(temp3.ToString() + "/" + temp4.ToString());
+                    valuesDisplay.Add(numerator.ToString() + "/" + denominator.ToString());
                 }
 
             }
@@ -229,8 +227,7 @@ public class htPanelRecipeDetails : pelvirenPanel
             _mins[0].gameObject.SetActive(true);
             _time[1].gameObject.SetActive(true);
             _mins[1].gameObject.SetActive(true);
-            float temp = ptm / 60f;
-            int hours = (int)Mathf.Floor(temp);
+            int hours = (int)Mathf.Floor(ptm / 60f);
             int mins = ptm % 60;
             if (mins == 0)
             {
@@ -268,8 +265,7 @@ public class htPanelRecipeDetails : pelvirenPanel
             _mins[2].gameObject.SetActive(true);
             _time[3].gameObject.SetActive(true);
             _mins[3].gameObject.SetActive(true);
-            float temp = ctm / 60f;
-            int hours = (int)Mathf.Floor(temp);
+            int hours = (int)Mathf.Floor(ctm / 60f);
             int mins = ctm % 60;
             if (mins == 0)
             {
@@ -307,8 +303,7 @@ public class htPanelRecipeDetails : pelvirenPanel
             _mins[4].gameObject.SetActive(true);
             _time[5].gameObject.SetActive(true);
             _mins[5].gameObject.SetActive(true);
-            float temp = ttm / 60f;
-            int hours = (int)Mathf.Floor(temp);
+            int hours = (int)Mathf.Floor(ttm / 60f);
             int mins = ttm % 60;
             if (mins == 0)
             {

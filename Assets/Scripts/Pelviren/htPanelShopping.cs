@@ -272,13 +272,13 @@ public class htPanelShopping : pelvirenPanel
 
     void turnOnIngredient(int i)
     {
-        float temp = 0;
+        float total = 0;
         int index = 0;
         bool zero = false;
 
         for (int j = 0; j < _ingredients[i].values.Count; j++)
         {
-            temp += _ingredients[i].values[j];
+            total += _ingredients[i].values[j];
             if (_ingredients[i].values[j] == 0)
             {
                 index = j;
@@ -286,13 +286,13 @@ public class htPanelShopping : pelvirenPanel
             }
         }
 
-        if (temp == 0 || zero)
+        if (total == 0 || zero)
         {
             _ingredients[i]._ingredient.text = _ingredients[i].names[index];
         }
         else
         {            
-            int roundedValue = (int)Math.Ceiling(temp);
+            int roundedValue = (int)Math.Ceiling(total);
             string optio = string.Empty;
             for (int j = 0; j < _ingredients[i].optionals.Count; j++)
             {
