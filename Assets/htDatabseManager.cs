@@ -191,15 +191,15 @@ public class htDatabseManager : MonoBehaviour
 		recipeRows rows = JsonUtility.FromJson<recipeRows> (htdata.text);
 		if (rows.recipes != null && rows.recipes.Length > 0) {
 
-			bool showhiddenrecipe = false;
+			bool showrecipes = false;
 			for (int i = 0; i < rows.recipes.Length; i++) {
 				if (rows.recipes [i].hidden == 0) {
-					showhiddenrecipe = true;
+					showrecipes = true;
 					break;
 				}
 
 			}
-			if (showhiddenrecipe) {
+			if (showrecipes) {
 				if (clearRecipeCells) {
 					htPanelRecipes.instance.Destroy_htPanelRecipes ();
 					clearRecipeCells = false;

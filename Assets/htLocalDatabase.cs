@@ -155,17 +155,17 @@ public class htLocalDatabase : MonoBehaviour
 					id = getMaxShoppingLIST ();
 				}
 				Debug.Log ("Adding "+name+":"+category+":ID "+id+":"+recipeid);
-				ht_shopping item1 = new ht_shopping ();
-				item1.id = id;
-				item1.item = item;
-				item1.type = type;
-				item1.optional = optional;
-				item1.value = value;
-				item1.name = name;
-				item1.state = state;
-				item1.recipeid = recipeid;
-				item1.category = category;
-				dynamicDB.Insert<ht_shopping> (item1);
+				ht_shopping record = new ht_shopping ();
+				record.id = id;
+				record.item = item;
+				record.type = type;
+				record.optional = optional;
+				record.value = value;
+				record.name = name;
+				record.state = state;
+				record.recipeid = recipeid;
+				record.category = category;
+				dynamicDB.Insert<ht_shopping> (record);
 			}
 
 	}
@@ -186,11 +186,11 @@ public class htLocalDatabase : MonoBehaviour
 			NativeToolkit.ShowAlert ("Exists", "Already in your Favourties List", null, "OK");
 			return;
 		}
-		ht_favs item1 = new ht_favs ();
-		item1.id = id;
-		item1.name = name;
-		item1.image = image;
-		dynamicDB.Insert<ht_favs> (item1);
+		ht_favs record = new ht_favs ();
+		record.id = id;
+		record.name = name;
+		record.image = image;
+		dynamicDB.Insert<ht_favs> (record);
 		NativeToolkit.ShowAlert ("Added", "Added in Favourties list", null, "OK");
 	}
 
@@ -233,11 +233,11 @@ public class htLocalDatabase : MonoBehaviour
 			}
 			return;
 		}
-		ht_tocook item1 = new ht_tocook ();
-		item1.id = id;
-		item1.name = name;
-		item1.image = image;
-		dynamicDB.Insert<ht_tocook> (item1);
+		ht_tocook record = new ht_tocook ();
+		record.id = id;
+		record.name = name;
+		record.image = image;
+		dynamicDB.Insert<ht_tocook> (record);
 		if (showmessage) {
 			NativeToolkit.ShowAlert ("Added", "Added into To Cook List", null, "OK");
 		}

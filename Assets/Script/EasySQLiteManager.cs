@@ -651,8 +651,7 @@ public class EasySQLiteManager : MonoBehaviour
 		string[] columnNames = new string[columns];
 		
 		for (int i = 0; i < columns; i ++) {
-			string temp = Marshal.PtrToStringAnsi (sqlite3_column_name (stm, i));
-			columnNames [i] = temp;
+			columnNames [i] = Marshal.PtrToStringAnsi (sqlite3_column_name (stm, i));
 		}
 		
 		while (sqlite3_step (stm) == SQLITE_ROW) {

@@ -41,16 +41,16 @@ public class htPanelShopping : pelvirenPanel
         string allcats = string.Empty;
         for (int i = 0; i < _slcategoryies.Count; i++)
         {
-            bool yep = false;
+            bool hasUncrossed = false;
             for (int j = 0; j < _slcategoryies[i]._ingredients.Count; j++)
             {
                 if (_slcategoryies[i]._ingredients[j].state == 0)
                 {
-                    yep = true;
+                    hasUncrossed = true;
                     break;
                 }
             }
-            if (yep)
+            if (hasUncrossed)
             {
                 allcats += "<br/><b>" + _slcategoryies[i]._category.text + "</b><br/><ul>";
                 string allings = string.Empty;
@@ -237,7 +237,7 @@ public class htPanelShopping : pelvirenPanel
             return;
         }
 
-        bool category_has_ingred = true;
+        bool newIngredient = true;
         for (int i = 0; i < _ingredients.Count; i++)
         {
             if (item == _ingredients[i].item && state == _ingredients[i].state)
@@ -247,12 +247,12 @@ public class htPanelShopping : pelvirenPanel
                 _ingredients[i].types.Add(type);
                 _ingredients[i].optionals.Add(optional);
                 _ingredients[i].names.Add(name);
-                category_has_ingred = false;
+                newIngredient = false;
                 break;
             }
         }
 
-        if (category_has_ingred)
+        if (newIngredient)
         {
             ingredient sli = Instantiate(_ingredientPrefab);
             sli.transform.SetParent(_currentCategory.transform.parent, false);
