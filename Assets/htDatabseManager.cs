@@ -188,7 +188,7 @@ public class htDatabseManager : MonoBehaviour
 		WWW htdata = new WWW (url + php, htform);
 		yield return htdata;
 		Debug.Log (htdata.text);
-		recipeRows rows = JsonUtility.FromJson<recipeRows> (htdata.text);
+		recipeRows rows = string.IsNullOrEmpty (htdata.text) ? new recipeRows () : JsonUtility.FromJson<recipeRows> (htdata.text);
 		if (rows.recipes != null && rows.recipes.Length > 0) {
 
 			bool showrecipes = false;
@@ -243,7 +243,7 @@ public class htDatabseManager : MonoBehaviour
 
 		WWW htdata = new WWW (url + "/getCookingTimes.php", htform);
 		yield return htdata;
-		cookingTimeRows rows = JsonUtility.FromJson<cookingTimeRows> (htdata.text);
+		cookingTimeRows rows = string.IsNullOrEmpty (htdata.text) ? new cookingTimeRows () : JsonUtility.FromJson<cookingTimeRows> (htdata.text);
 		if (rows.categories != null) {
 			pelvirenManager.instance.addCookingTimes ();
 			htPanelCookingTimes.instance.Setup_htPanelCookingTimes ();

@@ -73,8 +73,8 @@ public class htLocalDatabase : MonoBehaviour
 	public void getAllShoppingCategories ()
 {
 		shoppinglist = dynamicDB.Select<ht_shopping> ("Select * from ht_shopping");
+		pelvirenManager.instance._categories.Clear ();
 		if (shoppinglist.Count > 0) {
-			pelvirenManager.instance._categories.Clear ();
 			for (int i = 0; i < shoppinglist.Count; i++) {
 				if (!pelvirenManager.instance._categories.Contains (shoppinglist [i].category)) {
 					pelvirenManager.instance._categories.Add (shoppinglist [i].category);

@@ -29,8 +29,9 @@ public class recipeCell : MonoBehaviour
 		WWW htdata = new WWW (htDatabseManager.instance.url + "/downloadImage.php", htform);
 		yield return htdata;
 		Texture2D img = new Texture2D (1, 1, TextureFormat.RGB24, false);
-		img.LoadImage (htdata.bytes);
-		_image.texture = img;
+		if (img.LoadImage (htdata.bytes)) {
+			_image.texture = img;
+		}
 		htdata.Dispose ();
 	}
 

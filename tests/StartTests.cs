@@ -37,6 +37,10 @@ public class StartTests
 		Player offline = fixture.start(folder, AppFixture.closedUrl());
 		Assert.Equal(new[] { "Bakery", "Other" }, offline.manager._categories);
 		Assert.Contains("Bakery\n1. [ ] bread", offline.Run("shopping"));
+		offline.Run("deleteall");
+		offline.Run("yes");
+		offline.local.getAllShoppingCategories();
+		Assert.Equal(new[] { "Other" }, offline.manager._categories);
 	}
 
 	[Fact]
@@ -82,7 +86,9 @@ public class StartTests
 		Assert.Equal(1, db.Count<Fav>("WHERE id > 3"));
 		db.DeleteAll<Fav>();
 		Assert.Equal(0, db.Count<Fav>());
-		Assert.Equal(7, db.Select<Amount>("Select 7 AS amount").Single().amount);
+		db.InsertAll(new List<Fav> { new Fav { id = 5, name = "Tart" }, new Fav { id = 5, name = "Flan" }, new Fav { id = 6, name = "Pie" } });
+		Assert.Equal(new[] { "Tart", "Pie" }, db.ExecuteSelectString("Select name from ht_favs ORDER BY id"));
+		Assert.Equal(7, db.Select<Amount>("Select 7 AS amount, NULL AS total").Single().amount);
 		Application.platform = RuntimePlatform.IPhonePlayer;
 		string iosPath = db.GetDataBasePath();
 		Application.platform = RuntimePlatform.Android;
@@ -92,5 +98,6 @@ public class StartTests
 	class Amount
 	{
 		public short amount { get; set; }
+		public long total { get; set; }
 	}
 }

@@ -613,7 +613,6 @@ public class EasySQLiteManager : MonoBehaviour
 			Debug.Log ("queryerror:" + query);
 			Debug.LogError ("Could not execute SQL statement._" + Marshal.PtrToStringAnsi (sqlite3_errmsg (connection)));
 			Finalize (stmHandle);
-			Close ();
 			return false;
 		}	
 		
@@ -686,7 +685,7 @@ public class EasySQLiteManager : MonoBehaviour
 					break;
 				case TypeCode.Int64:
 					
-					long lo = long.Parse (Marshal.PtrToStringAnsi (sqlite3_column_text (stm, i)));
+					long lo = Convert.ToInt64 (Marshal.PtrToStringAnsi (sqlite3_column_text (stm, i)), CultureInfo.InvariantCulture);
 					
 					dic [columnNames [i]].SetValue (item, lo);
 					

@@ -398,8 +398,10 @@ public class htPanelRecipeDetails : pelvirenPanel
         WWW htdata = new WWW(htDatabseManager.instance.url + "/downloadImage.php", htform);
         yield return htdata;
         Texture2D img = new Texture2D(1, 1, TextureFormat.RGB24, false);
-        img.LoadImage(htdata.bytes);
-        _rawImage.texture = img;
+        if (img.LoadImage(htdata.bytes))
+        {
+            _rawImage.texture = img;
+        }
         img = null;
         htdata.Dispose();
         htdata = null;
